@@ -8,6 +8,12 @@ using TMPro;
 
 namespace SuitTailor
 {
+    /// <summary>
+    /// A part's pattern, in the order of TailorTab.PatternLabels. Codes store the byte, so the
+    /// order is fixed.
+    /// </summary>
+    internal enum Pattern : byte { Solid, Vertical, Horizontal, DiagonalL, DiagonalR, Checker, TwoTone, Rainbow, Texture }
+
     internal class Part
     {
         public Pattern Pattern;

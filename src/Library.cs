@@ -16,7 +16,7 @@ namespace SuitTailor
         public static bool LastPresets;
         public static string LastName;
 
-        static string Dir => Path.Combine(Application.persistentDataPath, "SuitTailor");
+        internal static string Dir => Path.Combine(Application.persistentDataPath, "SuitTailor");
         static string FilePath => Path.Combine(Dir, "designs.json");
 
         public static void Load()

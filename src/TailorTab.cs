@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using HarmonyLib;
 using MoreCompany.Cosmetics;
 using TMPro;
 using UnityEngine;
@@ -665,4 +666,11 @@ internal class TailorTab
     }
 
     void Status(string s) => status.text = s;
+}
+
+// MoreCompany builds its cosmetics screen here; the Suits tab joins it.
+[HarmonyPatch(typeof(CosmeticRegistry), nameof(CosmeticRegistry.SpawnCosmeticGUI))]
+internal static class CosmeticsScreenPatch
+{
+    private static void Postfix() => TailorTab.Attach();
 }
