@@ -101,14 +101,14 @@ namespace GameNetcodeStuff
         public SkinnedMeshRenderer thisPlayerModel, thisPlayerModelLOD1, thisPlayerModelLOD2, thisPlayerModelArms;
         public DeadBodyInfo deadBody;
 
-        /// <summary>Leaves a corpse whose body wears the player's material.</summary>
+        /// <summary>Leaves a corpse whose body wears the material of the player's suit.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SpawnDeadBody()
         {
             deadBody = new GameObject("PlayerRagdoll").AddComponent<DeadBodyInfo>();
             var body = new GameObject("LOD1").AddComponent<SkinnedMeshRenderer>();
             body.transform.SetParent(deadBody.transform);
-            body.sharedMaterial = thisPlayerModel.sharedMaterial;
+            body.sharedMaterial = StartOfRound.Instance.unlockablesList.unlockables[currentSuitID].suitMaterial;
         }
     }
 }

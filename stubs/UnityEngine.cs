@@ -208,14 +208,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Where the pivot sits on the screen (an overlay canvas at scale 1 with the root at the origin).</summary>
-        internal Vector2 ScreenPivot()
+        /// <summary>The pivot on the screen: an overlay canvas at scale 1, its root at the origin.</summary>
+        public Vector3 position
         {
-            if (!(parent is RectTransform p)) return anchoredPosition;
-            var o = p.ScreenPivot();
-            var r = p.rect;
-            float ax = anchorMin.x + (anchorMax.x - anchorMin.x) * pivot.x, ay = anchorMin.y + (anchorMax.y - anchorMin.y) * pivot.y;
-            return new Vector2(o.x + r.x + r.width * ax + anchoredPosition.x, o.y + r.y + r.height * ay + anchoredPosition.y);
+            get
+            {
+                if (!(parent is RectTransform p)) return new Vector3(anchoredPosition.x, anchoredPosition.y, 0);
+                var o = p.position;
+                var r = p.rect;
+                float ax = anchorMin.x + (anchorMax.x - anchorMin.x) * pivot.x, ay = anchorMin.y + (anchorMax.y - anchorMin.y) * pivot.y;
+                return new Vector3(o.x + r.x + r.width * ax + anchoredPosition.x, o.y + r.y + r.height * ay + anchoredPosition.y, 0);
+            }
         }
     }
 
@@ -223,7 +226,7 @@ namespace UnityEngine
     {
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
-            var o = rect.ScreenPivot();
+            var o = rect.position;
             localPoint = new Vector2(screenPoint.x - o.x, screenPoint.y - o.y);
             return true;
         }
