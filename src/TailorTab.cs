@@ -326,8 +326,8 @@ internal class TailorTab
         // Rebuild only when the count changed; otherwise update the highlight and worn marks on the existing rows.
         if (rows.Count != Folder.Count) RebuildList(); else Highlight();
         ScrollToSelected();
-        ShowEditor();
         Status("");
+        ShowEditor();
         // The short delay lets the arrows run through rows without putting on each suit passed.
         WearSoon(0.35f);
     }

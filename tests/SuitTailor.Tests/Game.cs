@@ -118,6 +118,14 @@ namespace SuitTailor.Tests
         protected static Color32 Texel(Material m, int x, int y) => Texel((Texture2D)m.GetTexture("_BaseColorMap"), x, y);
         protected static Color32 Texel(Texture2D t, int x, int y) => t.GetPixels32()[(t.height - 1 - y) * t.width + x];
 
+        /// <summary>The texels of chart row y from x0 up to x1.</summary>
+        protected static Color32[] Row(Material m, int y, int x0 = 0, int x1 = 512)
+        {
+            var t = (Texture2D)m.GetTexture("_BaseColorMap");
+            var px = t.GetPixels32();
+            return Enumerable.Range(x0, x1 - x0).Select(x => px[(t.height - 1 - y) * t.width + x]).ToArray();
+        }
+
         // Chart texels, one in each region of regions.bin.
         protected const int ShirtX = 100, ShirtY = 100, PantsX = 100, PantsY = 500, StrapsX = 600, StrapsY = 60, HelmetX = 600, HelmetY = 200,
             TanksX = 600, TanksY = 500, BandsX = 900, BandsY = 500, VisorX = 900, VisorY = 200, GearX = 100, GearY = 800;

@@ -114,8 +114,7 @@ namespace SuitTailor.Tests
             Assert.False(menu.IsKeywordEnabled("_EMISSIVE_COLOR_MAP"));
             Assert.Contains("glow can't show on MoreCompany's menu model", Log.ToString());
             Assert.Equal(new Color32(127, 127, 127, 255), Texel(menu, VisorX, VisorY));   // alpha 128/255 over white
-            var row = Enumerable.Range(0, 512).Select(x => Texel(menu, x, ShirtY)).Distinct().ToArray();
-            Assert.Equal(new[] { d.Parts[0].A, d.Parts[0].B }.OrderBy(c => c.r), row.OrderBy(c => c.r));
+            Assert.Equal(new[] { d.Parts[0].A, d.Parts[0].B }.OrderBy(c => c.r), Row(menu, ShirtY).Distinct().OrderBy(c => c.r));
 
             Round();    // the game's own suit material replaces MoreCompany's copy
             Assert.True(menu == null);
@@ -325,10 +324,9 @@ namespace SuitTailor.Tests
             Assert.Equal("Texture: Halves", Label(options.GetChild(options.childCount - 1), "Label"));
             Click(options.GetChild(options.childCount - 1));
             Assert.Equal("Pattern: Texture: Halves  ▾", Label(panel, "Patterns/Pattern"));
-            Until(() => Enumerable.Range(0, 512).Select(x => Texel(Display.sharedMaterial, x, ShirtY)).Distinct().Count() == 2);
-            var row = Enumerable.Range(0, 512).Select(x => Texel(Display.sharedMaterial, x, ShirtY)).ToArray();
-            Assert.Contains(gone.Parts[0].A, row);
-            Assert.Contains(gone.Parts[0].B, row);
+            Until(() => Row(Display.sharedMaterial, ShirtY).Distinct().Count() == 2);
+            Assert.Contains(gone.Parts[0].A, Row(Display.sharedMaterial, ShirtY));
+            Assert.Contains(gone.Parts[0].B, Row(Display.sharedMaterial, ShirtY));
         }
 
         [Fact]
