@@ -167,7 +167,7 @@ namespace SuitTailor
         /// Luma weights applied to the stored sRGB bytes. For example, white gives 1.0 and pure
         /// green (0,255,0) gives 0.7152.
         /// </summary>
-        static float Lum(Color32 c) => (0.2126f * c.r + 0.7152f * c.g + 0.0722f * c.b) / 255f;
+        internal static float Lum(Color32 c) => (0.2126f * c.r + 0.7152f * c.g + 0.0722f * c.b) / 255f;
         #region Requests
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace SuitTailor
                         if (!t.LoadImage(File.ReadAllBytes(f))) throw new InvalidDataException("not a PNG");
                         var px = t.GetPixels32();
                         var l = new float[px.Length];
-                        for (int i = 0; i < px.Length; i++) l[i] = (0.2126f * px[i].r + 0.7152f * px[i].g + 0.0722f * px[i].b) / 255f;
+                        for (int i = 0; i < px.Length; i++) l[i] = Painter.Lum(px[i]);
                         string n = Design.ClipTex(f);
                         if (!found.ContainsKey(n)) names.Add(n);
                         found[n] = new Tex { W = t.width, H = t.height, L = l };

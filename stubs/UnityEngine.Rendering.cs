@@ -76,7 +76,7 @@ namespace UnityEngine
     public enum TextureFormat { RGBA32 = 4 }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum RenderTextureFormat { ARGB32 = 0 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum RenderTextureReadWrite { sRGB = 2 }
 
     public class Texture : Object
     {
@@ -189,7 +189,6 @@ namespace UnityEngine
         public bool HasProperty(string n) => properties.ContainsKey(n);
         public Texture GetTexture(string n) => properties.TryGetValue(n, out var v) ? v as Texture : null;
         public void SetTexture(string n, Texture t) => properties[n] = t;
-        public Color GetColor(string n) => properties.TryGetValue(n, out var v) && v is Color c ? c : default;
         public void SetColor(string n, Color c) => properties[n] = c;
         public float GetFloat(string n) => properties.TryGetValue(n, out var v) && v is float f ? f : 0f;
         public void SetFloat(string n, float f) => properties[n] = f;

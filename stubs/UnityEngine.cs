@@ -52,7 +52,7 @@ namespace UnityEngine
         /// <summary>There are no scenes to unload here.</summary>
         public static void DontDestroyOnLoad(Object o) { }
 
-        public static Object FindByInstanceID(int id) => live.FirstOrDefault(o => o.id == id);
+        internal static Object FindByInstanceID(int id) => live.FirstOrDefault(o => o.id == id);
 
         // A destroyed object compares equal to null, as in Unity.
         public static bool operator ==(Object a, Object b)
@@ -63,7 +63,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => o is Object u ? this == u : o is null && this == null;
         public override int GetHashCode() => id;
-        public override string ToString() => name;
     }
 
     public sealed class GameObject : Object
@@ -254,7 +253,6 @@ namespace UnityEngine
     public static class Time
     {
         public const float FrameStep = 0.02f;
-        public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
 
@@ -267,7 +265,7 @@ namespace UnityEngine
             foreach (var b in all)
                 if (!b.destroyed && b.enabled && b.gameObject.activeInHierarchy) b.Call("Update");
             Canvas.ForceUpdateCanvases();
-            time += FrameStep; unscaledTime += FrameStep; realtimeSinceStartup += FrameStep;
+            unscaledTime += FrameStep; realtimeSinceStartup += FrameStep;
         }
     }
 
