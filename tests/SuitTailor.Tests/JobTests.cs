@@ -185,7 +185,9 @@ namespace SuitTailor.Tests
             Assert.Equal("• Suit 1", Label(content, "Row0"));
             Click(content, "Row2");
             Key(down: true);
-            Frames(5);
+            Key(down: true);
+            Key(down: false);
+            Frames(3);
             Assert.Equal("Suit 1", Library.Worn.Name);
             Frames(15);
             Assert.Equal("Suit 4", Library.Worn.Name);

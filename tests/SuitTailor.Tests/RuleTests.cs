@@ -365,6 +365,9 @@ namespace SuitTailor.Tests
             Assert.Equal(Rgb("#f2f2f2"), (Color32)swatch.color);
             hex.text = "#00ff00";
             Assert.Equal(Rgb("#00ff00"), (Color32)swatch.color);
+            // Leaving the tab in the menu, where nothing is worn, still remembers the selection.
+            Click(screen, "SuitTailorTabCosmetics");
+            Assert.Contains("\"lastName\": \"Rainbow\"", File.ReadAllText(Path.Combine(SuitDir, "designs.json")));
         }
     }
 }
