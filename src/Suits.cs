@@ -72,10 +72,11 @@ namespace SuitTailor
         public static void Apply(PlayerControllerB p)
         {
             if (p == null || SuitIndex < 0 || p.currentSuitID != SuitIndex) return;
+            var look = DesignFor(p).LookKey();
             Painter.Request(DesignFor(p), m =>
             {
-                // the material may arrive after the suit changed again
-                if (p == null || p.currentSuitID != SuitIndex) return;
+                // the material may arrive after the suit or the design changed again
+                if (p == null || p.currentSuitID != SuitIndex || DesignFor(p).LookKey() != look) return;
                 foreach (var r in new[] { p.thisPlayerModel, p.thisPlayerModelLOD1, p.thisPlayerModelLOD2, p.thisPlayerModelArms })
                     if (r != null) r.sharedMaterial = m;
                 if (p.deadBody != null) PaintBody(p.deadBody, m);

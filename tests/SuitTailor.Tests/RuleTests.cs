@@ -293,6 +293,25 @@ namespace SuitTailor.Tests
         }
 
         [Fact]
+        public void A_paint_that_lands_after_a_newer_design_is_dropped()
+        {
+            var worn = Design.Default();
+            worn.Parts[0].A = Rgb("#2040c0");
+            WriteSaved(worn);
+            Start();
+            var other = Round().allPlayerScripts[1];
+            Material referee = null, late = null;
+            Painter.Request(Library.Presets[1], m => referee = m);
+            Until(() => referee != null);
+            UnlockableSuit.SwitchSuitForPlayer(other, Suits.SuitIndex);    // the default, still painting
+            Receive("SuitTailor.Mine", 1, Library.Presets[1].ToCode());     // painted already: put on at once
+            Assert.Same(referee, other.thisPlayerModel.sharedMaterial);
+            Painter.Request(Design.Default(), m => late = m);
+            Until(() => late != null);
+            Assert.Same(referee, other.thisPlayerModel.sharedMaterial);
+        }
+
+        [Fact]
         public void A_client_sends_its_suit_to_the_host_and_reads_the_table_it_is_sent()
         {
             Start();
