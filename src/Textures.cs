@@ -29,7 +29,7 @@ namespace SuitTailor
             var found = new Dictionary<string, Tex>(StringComparer.OrdinalIgnoreCase);
             var names = new List<string>();
             if (Directory.Exists(Folder))
-                foreach (var f in Directory.GetFiles(Folder, "*.png").OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
+                foreach (var f in Directory.GetFiles(Folder).Where(f => f.EndsWith(".png", StringComparison.OrdinalIgnoreCase)).OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
                 {
                     // One unreadable file is skipped and logged; the others still load.
                     var t = new Texture2D(2, 2);

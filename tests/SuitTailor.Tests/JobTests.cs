@@ -320,7 +320,7 @@ namespace SuitTailor.Tests
             Click(panel, "Patterns/TexFolder");
             var folder = Path.Combine(SuitDir, "textures");
             Assert.Equal("file://" + folder, Application.openedURL);
-            File.WriteAllBytes(Path.Combine(folder, "Halves.png"), Png(2, 1, (x, y) => (byte)(x == 0 ? 0 : 255)));
+            File.WriteAllBytes(Path.Combine(folder, "Halves.PNG"), Png(2, 1, (x, y) => (byte)(x == 0 ? 0 : 255)));
             Click(panel, "Patterns/Pattern");
             var options = panel.Find("PatternList/Content");
             Assert.Equal("Texture: Halves", Label(options.GetChild(options.childCount - 1), "Label"));
