@@ -48,7 +48,12 @@ namespace SuitTailor
                     LastName = f.lastName;
                 }
             }
-            catch (Exception e) { Plugin.Log.LogError($"Couldn't read {FilePath}: {e.Message}"); }
+            catch (Exception e)
+            {
+                Plugin.Log.LogError($"Couldn't read {FilePath}: {e.Message}");
+                // Kept as designs.json.bad, so the next Save doesn't erase the designs it holds.
+                try { File.Copy(FilePath, FilePath + ".bad", true); } catch (Exception) { }
+            }
 
             // Falls back to a copy of the first saved design, or the default when nothing is
             // saved.

@@ -276,6 +276,8 @@ namespace SuitTailor
                     var glow = NewTex(EmisSize, tex.name + "_glow");
                     Upload(glow, p.Emis, EmisSize, true);
                     SetGlow(mat, glow);
+                    // SetGlow attaches the map only on the game's material; elsewhere DestroyMat and Trim can't find it.
+                    if (!templateIsGame) UnityEngine.Object.Destroy(glow);
                 }
                 else SetGlow(mat, null);
                 e.Mat = mat;

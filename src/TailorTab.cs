@@ -625,7 +625,7 @@ internal class TailorTab
         Library.Save();
         dirty = false;
         // Setting wearAt to 0 gets past WearNow's "nothing pending" guard.
-        if (CanWear) { wearAt = 0; WearNow(); } // saving is a deliberate commit: put it on now rather than after the delay
+        if (CanWear) { wearAt = 0; WearNow(); } else Highlight(); // saving is a deliberate commit: put it on now rather than after the delay
         ShowEditor();
         Status("Saved '" + nm + "'.");
     }

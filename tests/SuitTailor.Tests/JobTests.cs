@@ -113,6 +113,7 @@ namespace SuitTailor.Tests
             var menu = r.sharedMaterial;
             Assert.False(menu.IsKeywordEnabled("_EMISSIVE_COLOR_MAP"));
             Assert.Contains("glow can't show on MoreCompany's menu model", Log.ToString());
+            Assert.DoesNotContain(Resources.FindObjectsOfTypeAll<Texture2D>(), t => t.name == menu.GetTexture("_BaseColorMap").name + "_glow");
             Assert.Equal(new Color32(127, 127, 127, 255), Texel(menu, VisorX, VisorY));   // alpha 128/255 over white
             Assert.Equal(new[] { d.Parts[0].A, d.Parts[0].B }.OrderBy(c => c.r), Row(menu, ShirtY).Distinct().OrderBy(c => c.r));
 

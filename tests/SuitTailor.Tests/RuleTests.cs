@@ -148,6 +148,8 @@ namespace SuitTailor.Tests
             Assert.Contains("Couldn't read " + file, Log.ToString());
             Assert.Empty(Library.Mine);
             Assert.Equal(("New suit", 4), (Library.Worn.Name, Library.Presets.Count));
+            Library.Save();
+            Assert.Equal("{ not json", File.ReadAllText(file + ".bad"));
         }
 
         // --- painting ------------------------------------------------------------------
