@@ -96,8 +96,11 @@ namespace SuitTailor
         public static void RefreshRack()
         {
             if (SuitIndex < 0) return;
+            var look = Library.Worn.LookKey();
             Painter.Request(Library.Worn, m =>
             {
+                // the material may arrive after another design was worn
+                if (Library.Worn.LookKey() != look) return;
                 foreach (var s in UnityEngine.Object.FindObjectsOfType<UnlockableSuit>())
                     if (s.syncedSuitID.Value == SuitIndex && s.suitRenderer != null)
                         s.suitRenderer.sharedMaterial = m;

@@ -106,7 +106,7 @@ internal class TailorTab
         // Starts on the Cosmetics tab; wasActive is still empty here, so MoreCompany's controls
         // keep whatever state they had.
         ShowSuits(false);
-        Painter.Request(Library.Worn, ShowOnModel);
+        Painter.Request(Library.Worn, ShowWorn);
     }
 
     void Build()
@@ -218,7 +218,7 @@ internal class TailorTab
             panel.gameObject.SetActive(false);
             // Keep the preview on the draft, or on what's worn.
             if (draft != null) Painter.Preview(draft, ShowOnModel);
-            else Painter.Request(Library.Worn, ShowOnModel);
+            else Painter.Request(Library.Worn, ShowWorn);
         }
         Ui.SetOn(tabCos, !on);
         Ui.SetOn(tabSuits, on);
@@ -228,6 +228,9 @@ internal class TailorTab
     {
         foreach (var r in display) if (r != null) r.sharedMaterial = m;
     }
+
+    // The worn look can land after a selection's preview; it shows only while nothing is selected.
+    void ShowWorn(Material m) { if (draft == null) ShowOnModel(m); }
 
     // Folders and rows
     List<Design> Folder => presets ? Library.Presets : Library.Mine;

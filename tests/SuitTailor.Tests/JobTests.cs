@@ -61,6 +61,14 @@ namespace SuitTailor.Tests
             Assert.Equal(Rgb("#e8661c"), Texel(rack.sharedMaterial, ShirtX, ShirtY));
             sor.PositionSuitsOnRack();
             Assert.True(Painted(rack));
+            var green = Design.Default();
+            green.Parts[0].A = Rgb("#30a040");
+            Library.Wear(green);                // still painting when the next, cached look is worn
+            Library.Wear(Design.Default());
+            Material late = null;
+            Painter.Request(green, m => late = m);
+            Until(() => late != null);
+            Assert.Equal(Rgb("#e8661c"), Texel(rack.sharedMaterial, ShirtX, ShirtY));
             typeof(StartOfRound).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sor, null);
             Assert.Equal(4, list.Count);
         }
