@@ -29,7 +29,7 @@ namespace SuitTailor
         static int[] coordIndex;                // texel -> index into qUp/qSide (-1 outside the chart)
 
         // Body chart extents: up = along the body's height, side = across it
-        static readonly float[] refL = new float[10]; // per-region reference brightness (median)
+        static readonly float[] refL = new float[Regions]; // per-region reference brightness (median)
         static float upMin, upMax, sideMin, sideMax;
 
         // The suit's own texture + shading, read once from the template material
@@ -145,11 +145,11 @@ namespace SuitTailor
             // Each region's MEDIAN brightness becomes its reference, so the art's own
             // variation is kept relative to it. The median (not the mean) keeps a few
             // bright stripes or dark buttons from skewing it.
-            var byRegion = new List<float>[10];
-            for (int r = 0; r < 10; r++) byRegion[r] = new List<float>();
+            var byRegion = new List<float>[Regions];
+            for (int r = 0; r < Regions; r++) byRegion[r] = new List<float>();
             // Codes 10 and above are skipped here and in Paint alike.
-            for (int i = 0; i < region.Length; i++) if (region[i] != 0 && region[i] < 10) byRegion[region[i]].Add(baseL[i]);
-            for (int r = 1; r < 10; r++)
+            for (int i = 0; i < region.Length; i++) if (region[i] != 0 && region[i] < Regions) byRegion[region[i]].Add(baseL[i]);
+            for (int r = 1; r < Regions; r++)
             {
                 byRegion[r].Sort();
                 // Count/2 is the upper median for even counts. The 0.02 floor keeps Paint's L /
@@ -423,17 +423,17 @@ namespace SuitTailor
             float up = upMax - upMin;                        // full body height (u/v)
 
             // region -> part; region 0 (outside) and 6 (the visor) have none
-            var shared = d.Parts[4];
-            // Indexed by region code. Regions 3 and 8 share Parts[2], and 5 and 7 share Parts[4];
-            // TwoTone tells 7 apart from 5.
-            var parts = new[] { null, d.Parts[0], d.PantsEffective, d.Parts[2], d.Parts[3], shared, null, shared, d.Parts[2], d.Parts[5] };
+            var shared = d.Parts[Design.Backpack];
+            // Indexed by region code. Regions 3 and 8 share the straps, and 5 and 7 share the
+            // backpack; TwoTone tells 7 apart from 5.
+            var parts = new[] { null, d.Parts[Design.Shirt], d.PantsEffective, d.Parts[Design.Straps], d.Parts[Design.Helmet], shared, null, shared, d.Parts[Design.Straps], d.Parts[Design.Gear] };
 
             // Pattern cells are sized on the WHOLE body's height - not each region's own -
             // so every part lands on the same grid.
             float sizeAxis = upMax - upMin;
-            var cell = new float[10];
-            var texFor = new Textures.Tex[10];
-            for (int r = 1; r < 10; r++)
+            var cell = new float[Regions];
+            var texFor = new Textures.Tex[Regions];
+            for (int r = 1; r < Regions; r++)
             {
                 if (parts[r] == null) continue;
                 // Count is at least 2. For example, a body height of 0.8 with Count 4 gives cells
@@ -446,7 +446,7 @@ namespace SuitTailor
             for (int i = 0; i < region.Length; i++)
             {
                 int r = region[i];
-                if (r == 0 || r >= 10) continue;
+                if (r == 0 || r >= Regions) continue;
                 int ci = coordIndex[i];
 
                 // shading: how bright this texel is vs. its region's reference (median),

@@ -45,7 +45,7 @@ internal class TailorTab
     /// </summary>
     bool dirty, quiet;
     int part;             // 0-5 clothing, 6 visor
-    const int Visor = 6;
+    const int Visor = Design.PartCount;
     float wearAt = -1f;   // when a pending Wear is due (-1: none)
     bool lastChanged;     // the last selection changed since it was saved; written with our save
     int slot;             // which colour the picker edits: 0 first, 1 second
@@ -148,7 +148,7 @@ internal class TailorTab
         scroll.verticalScrollbarVisibility = ScrollRect.ScrollbarVisibility.Permanent;
         Ui.Button(Ui.TL("New", panel, 10, 438, 170, 32), "+ New suit", NewDesign, 15);
         // Editor, top.
-        nameField = Ui.Input(Ui.TL("Name", panel, 192, 10, 230, 30), "Suit name", 24, s => { if (!quiet && draft != null) { draft.Name = s; Dirty(); } });
+        nameField = Ui.Input(Ui.TL("Name", panel, 192, 10, 230, 30), "Suit name", Design.MaxName, s => { if (!quiet && draft != null) { draft.Name = s; Dirty(); } });
         saveBtn = Ui.Button(Ui.TL("Save", panel, 428, 10, 76, 30), "Save", SaveDesign, 14);
         deleteBtn = Ui.Button(Ui.TL("Delete", panel, 510, 10, 80, 30), "Delete", DeleteDesign, 14);
         Ui.Button(Ui.TL("Copy", panel, 192, 46, 196, 30), "Copy code", CopyCode, 14);
@@ -159,8 +159,8 @@ internal class TailorTab
             // Copied per pass so each tab's lambda keeps its own index rather than the loop's
             // final value.
             int p = i;
-            // Tab 5's label runs over two lines, hence the smaller font.
-            partTabs[i] = Ui.Button(Ui.TL("Part" + i, panel, 192 + i * 57, 106, 53, 30), PartLabels[i], () => { part = p; slot = 0; ShowEditor(); }, i == 5 ? 10 : 12);
+            // The gear tab's label runs over two lines, hence the smaller font.
+            partTabs[i] = Ui.Button(Ui.TL("Part" + i, panel, 192 + i * 57, 106, 53, 30), PartLabels[i], () => { part = p; slot = 0; ShowEditor(); }, i == Design.Gear ? 10 : 12);
         }
         // Pattern row, the colour slots below it, then "Same as shirt" or the option slider.
         patternRow = Ui.TL("Patterns", panel, 192, 144, 398, 30);
@@ -351,7 +351,7 @@ internal class TailorTab
     }
 
     // Editor
-    Part CurrentPart => part >= Visor ? null : part == 1 && draft.PantsMatch ? draft.Parts[0] : draft.Parts[part];
+    Part CurrentPart => part >= Visor ? null : part == Design.Pants && draft.PantsMatch ? draft.Parts[Design.Shirt] : draft.Parts[part];
 
     void ShowEditor()
     {
@@ -363,7 +363,7 @@ internal class TailorTab
         deleteBtn.Button.interactable = !presets && sel >= 0;
         deleteBtn.Label.color = deleteBtn.Button.interactable ? Ui.TextBright : new Color(1, 1, 1, 0.3f);
         for (int i = 0; i < 7; i++) Ui.SetOn(partTabs[i], i == part);
-        bool isVisor = part == Visor, followPants = part == 1 && draft.PantsMatch;
+        bool isVisor = part == Visor, followPants = part == Design.Pants && draft.PantsMatch;
         var p = CurrentPart;
         patternRow.gameObject.SetActive(!isVisor && !followPants);
         slotRow.gameObject.SetActive(!followPants);
@@ -382,14 +382,14 @@ internal class TailorTab
         Ui.SetOn(slotB, slot == 1);
         swatchA.color = isVisor ? draft.Visor : p.A;
         if (p != null) swatchB.color = p.B;
-        matchBtn.Button.gameObject.SetActive(part == 1);
+        matchBtn.Button.gameObject.SetActive(part == Design.Pants);
         matchBtn.Label.text = "Same as shirt: " + (draft.PantsMatch ? "Yes" : "No");
         Ui.SetOn(matchBtn, draft.PantsMatch);
         // Option on the right: the visor's tint (0-100%) or a pattern's size. Glow has its own row at the bottom of the panel.
-        bool phase = !isVisor && !followPants && p != null && ((byte)p.Pattern >= 1 && (byte)p.Pattern <= 5 || p.Pattern == Pattern.Texture);
+        bool phase = !isVisor && !followPants && p != null && (p.Pattern >= Pattern.Vertical && p.Pattern <= Pattern.Checker || p.Pattern == Pattern.Texture);
         // The pants tab never shows the option, even when styled separately, because the Match
         // button holds that row.
-        bool showOption = part != 1 && (isVisor || phase);
+        bool showOption = part != Design.Pants && (isVisor || phase);
         optionLabel.gameObject.SetActive(showOption);
         optionSliderRt.gameObject.SetActive(showOption);
         if (isVisor)
@@ -487,8 +487,7 @@ internal class TailorTab
         Textures.Refresh(); // pick up PNGs dropped into the folder while the game is open
         var opts = new List<(string label, Pattern pat, string tex)>();
         for (int i = 0; i <= (int)Pattern.Checker; i++) opts.Add((PatternLabels[i], (Pattern)i, ""));
-        // Index 4 is the backpack tab.
-        if (part == 4) opts.Add((PatternLabels[(int)Pattern.TwoTone], Pattern.TwoTone, "")); // tanks + bands only on the backpack
+        if (part == Design.Backpack) opts.Add((PatternLabels[(int)Pattern.TwoTone], Pattern.TwoTone, "")); // tanks + bands only on the backpack
         if (p.Pattern == Pattern.Rainbow) opts.Add((PatternLabels[(int)Pattern.Rainbow], Pattern.Rainbow, "")); // shown only where it applies
         foreach (var n in Textures.Names) opts.Add(("Texture: " + n, Pattern.Texture, n));
         const float rowH = 28f, maxH = 300f;
@@ -557,7 +556,7 @@ internal class TailorTab
         draft.PantsMatch = !draft.PantsMatch;
         // Turning matching off gives the pants their own copy of the shirt's Part, so they start
         // from the shared look and then change independently.
-        if (!draft.PantsMatch) draft.Parts[1] = draft.Parts[0].Clone();
+        if (!draft.PantsMatch) draft.Parts[Design.Pants] = draft.Parts[Design.Shirt].Clone();
         Dirty();
         ShowEditor();
     }
