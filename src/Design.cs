@@ -154,7 +154,7 @@ namespace SuitTailor
                     byte pat = b[i++];
                     var p = new Part
                     {
-                        Pattern = (Pattern)(byte)(pat > 8 ? 0 : pat),
+                        Pattern = (Pattern)(pat > 8 ? 0 : pat),
                         A = new Color32(b[i++], b[i++], b[i++], 255),
                         B = new Color32(b[i++], b[i++], b[i++], 255),
                         Count = v2Count
@@ -235,7 +235,7 @@ namespace SuitTailor
             // defaults.
             var src = new[] { p.shirt, p.pants, p.straps, p.helmet, p.backpack, p.gear ?? p.straps };
             for (int i = 0; i < PartCount; i++)
-                d.Parts[i] = new Part { Pattern = (Pattern)(byte)src[i].pattern, A = Hex(src[i].a), B = Hex(src[i].b) };
+                d.Parts[i] = new Part { Pattern = (Pattern)src[i].pattern, A = Hex(src[i].a), B = Hex(src[i].b) };
             return d;
         }
     }

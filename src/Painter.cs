@@ -351,8 +351,7 @@ namespace SuitTailor
         static Texture2D NewTex(int size, string name)
         {
             // Mipmapped and sRGB (linear false), to match the sRGB readback in SetTemplate.
-            var t = new Texture2D(size, size, TextureFormat.RGBA32, true, false) { name = name, wrapMode = TextureWrapMode.Clamp, anisoLevel = 4 };
-            return t;
+            return new Texture2D(size, size, TextureFormat.RGBA32, true, false) { name = name, wrapMode = TextureWrapMode.Clamp, anisoLevel = 4 };
         }
 
         /// <summary>Texture rows are bottom-first in the material; we paint in the atlas's own orientation.</summary>
@@ -430,7 +429,6 @@ namespace SuitTailor
 
             // Pattern cells are sized on the WHOLE body's height - not each region's own -
             // so every part lands on the same grid.
-            float sizeAxis = upMax - upMin;
             var cell = new float[Regions];
             var texFor = new Textures.Tex[Regions];
             for (int r = 1; r < Regions; r++)
@@ -438,7 +436,7 @@ namespace SuitTailor
                 if (parts[r] == null) continue;
                 // Count is at least 2. For example, a body height of 0.8 with Count 4 gives cells
                 // of 0.2.
-                cell[r] = sizeAxis / Math.Max(2, (int)parts[r].Count);
+                cell[r] = up / Math.Max(2, (int)parts[r].Count);
                 // Looked up once per region, not once per texel.
                 if (parts[r].Pattern == Pattern.Texture) texFor[r] = Textures.Get(parts[r].Tex);
             }
@@ -555,8 +553,7 @@ namespace SuitTailor
         {
             // Keeps the fraction. For example, 1.25 gives 0.25, and -0.25 gives 0.75.
             h -= (float)Math.Floor(h);
-            var c = Color.HSVToRGB(h, 0.85f, 1f);
-            return c;
+            return Color.HSVToRGB(h, 0.85f, 1f);
         }
 
         #endregion

@@ -511,9 +511,8 @@ internal class TailorTab
         sr.scrollSensitivity = 0f;
         sr.inertia = false;
         dropList.gameObject.AddComponent<WheelStep>().Init(sr, content, 84f);
-        foreach (var o in opts)
+        foreach (var opt in opts)
         {
-            var opt = o; // capture
             var rt = Ui.Rect("Opt", content, 0, 0, 254, 26);
             rt.gameObject.AddComponent<LayoutElement>().preferredHeight = 26;
             var b = Ui.Button(rt, opt.label, () => { CloseDropdown(); SetPattern(opt.pat, opt.tex); }, 13);
