@@ -18,7 +18,7 @@ namespace SuitTailor
         readonly TMP_InputField hex;
         readonly Image swatch;
         readonly List<GameObject> parts = new List<GameObject>();
-        const int Tex = 64;
+        const int TexSize = 64;
         float h, s, v;
         bool quiet;
 
@@ -28,7 +28,7 @@ namespace SuitTailor
         {
             var sq = Ui.TL("SV", parent, left, top, size, size);
             square = sq.gameObject.AddComponent<RawImage>();
-            squareTex = new Texture2D(Tex, Tex, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp };
+            squareTex = new Texture2D(TexSize, TexSize, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp };
             square.texture = squareTex;
             // Dragging the square changes only s and v, so the texture stays as it is.
             sq.gameObject.AddComponent<Drag>().OnDrag = p => { s = Mathf.Clamp01(p.x); v = Mathf.Clamp01(p.y); Moved(); };
@@ -120,11 +120,11 @@ namespace SuitTailor
 
         void Paint()
         {
-            var px = new Color32[Tex * Tex];
+            var px = new Color32[TexSize * TexSize];
             // Row i is value and column j is saturation, both counted from the bottom-left. For
             // example, j = 63 gives s = 1, and i = 0 gives black.
-            for (int i = 0; i < Tex; i++) for (int j = 0; j < Tex; j++)
-                    px[i * Tex + j] = Color.HSVToRGB(h, j / (float)(Tex - 1), i / (float)(Tex - 1));
+            for (int i = 0; i < TexSize; i++) for (int j = 0; j < TexSize; j++)
+                    px[i * TexSize + j] = Color.HSVToRGB(h, j / (float)(TexSize - 1), i / (float)(TexSize - 1));
             squareTex.SetPixels32(px); squareTex.Apply();
         }
 

@@ -25,10 +25,10 @@ internal class TailorTab
     RectTransform panel;
     RectTransform listContent;
     ScrollRect scroll;
-    Ui.Btn_ tabCos, tabSuits, folderMine, folderPresets;
-    readonly List<Ui.Btn_> rows = new();
-    Ui.Btn_ saveBtn, deleteBtn, slotA, slotB, matchBtn, patternBtn;
-    readonly Ui.Btn_[] partTabs = new Ui.Btn_[7];
+    Ui.LabeledButton tabCos, tabSuits, folderMine, folderPresets;
+    readonly List<Ui.LabeledButton> rows = new();
+    Ui.LabeledButton saveBtn, deleteBtn, slotA, slotB, matchBtn, patternBtn;
+    readonly Ui.LabeledButton[] partTabs = new Ui.LabeledButton[7];
     Image swatchA, swatchB;
     TMP_InputField nameField;
     TextMeshProUGUI status, optionLabel, partNote, glowLabel;
@@ -386,10 +386,10 @@ internal class TailorTab
         matchBtn.Label.text = "Same as shirt: " + (draft.PantsMatch ? "Yes" : "No");
         Ui.SetOn(matchBtn, draft.PantsMatch);
         // Option on the right: the visor's tint (0-100%) or a pattern's size. Glow has its own row at the bottom of the panel.
-        bool phase = !isVisor && !followPants && p != null && (p.Pattern >= Pattern.Vertical && p.Pattern <= Pattern.Checker || p.Pattern == Pattern.Texture);
+        bool sized = !isVisor && !followPants && p != null && (p.Pattern >= Pattern.Vertical && p.Pattern <= Pattern.Checker || p.Pattern == Pattern.Texture);
         // The pants tab never shows the option, even when styled separately, because the Match
         // button holds that row.
-        bool showOption = part != Design.Pants && (isVisor || phase);
+        bool showOption = part != Design.Pants && (isVisor || sized);
         optionLabel.gameObject.SetActive(showOption);
         optionSliderRt.gameObject.SetActive(showOption);
         if (isVisor)
@@ -398,7 +398,7 @@ internal class TailorTab
             optionSlider.minValue = 0; optionSlider.maxValue = 1; optionSlider.wholeNumbers = false;
             optionSlider.value = draft.VisorAlpha;
         }
-        else if (phase)
+        else if (sized)
         {
             // The slider runs reversed over the count (value = 62 - count), from 2 to 60.
             optionLabel.text = p.Pattern == Pattern.Texture ? "Texture size" : "Stripe size";

@@ -19,7 +19,7 @@ namespace SuitTailor
             Panel = new Color(0.05f, 0.05f, 0.06f, 0.94f), Field = new Color(0.12f, 0.12f, 0.13f);
         static readonly Color Idle = new Color(0.2f, 0.2f, 0.22f), On = new Color(0.91f, 0.4f, 0.11f);
 
-        internal class Btn_ { public Button Button; public TextMeshProUGUI Label; }
+        internal class LabeledButton { public Button Button; public TextMeshProUGUI Label; }
 
         /// <summary>A rect placed from its parent's top-left corner, y counting down.</summary>
         public static RectTransform TL(string name, Transform parent, float left, float top, float w, float h)
@@ -91,18 +91,18 @@ namespace SuitTailor
             return f;
         }
 
-        public static Btn_ Button(RectTransform rt, string label, Action click, float size)
+        public static LabeledButton Button(RectTransform rt, string label, Action click, float size)
         {
             var b = rt.gameObject.AddComponent<Button>();
             b.targetGraphic = Box(rt, Idle);
             b.onClick.AddListener(() => click());
             var text = Fill("Label", rt);
             text.sizeDelta = new Vector2(-8, 0);
-            return new Btn_ { Button = b, Label = Text(text, label, size, TextAlignmentOptions.Center, TextBright) };
+            return new LabeledButton { Button = b, Label = Text(text, label, size, TextAlignmentOptions.Center, TextBright) };
         }
 
         /// <summary>A selected button shows orange, the others grey.</summary>
-        public static void SetOn(Btn_ b, bool on) => b.Button.targetGraphic.color = on ? On : Idle;
+        public static void SetOn(LabeledButton b, bool on) => b.Button.targetGraphic.color = on ? On : Idle;
 
         public static Slider Slider(RectTransform rt, float min, float max, bool whole, Action<float> changed)
         {
